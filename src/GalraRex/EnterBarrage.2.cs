@@ -1,0 +1,60 @@
+using EntityStates;
+using UnityEngine;
+using RoR2;
+using RoR2.Projectile;
+using RoR2.UI;
+using RoR2.Skills;
+using UnityEngine.Playables;
+using UnityEngine.Networking;
+using UnityEngine.AddressableAssets;
+using LegacyResourcesAPI = RoR2.LegacyResourcesAPI;
+using Run = RoR2.Run;
+using Inventory = RoR2.Inventory;
+using ShopTerminalBehavior = RoR2.ShopTerminalBehavior;
+using Ultron.GalraRex;
+
+namespace Ultron.GalraRex
+{
+    /// <summary>
+    /// Wind-up state that slows the body, then hands off to Barrage.
+    /// </summary>
+    public class EnterBarrage : BaseSkillState
+    {
+        public static float baseDuration = 1.25f;
+
+        private float duration;
+
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            // Wind-up shrinks with attack speed: 1.25 s at 1x, 0.625 s at 2x.
+            this.duration = EnterBarrage.baseDuration / this.attackSpeedStat;
+            Util.PlayAttackSpeedSound("sfx_ultron_powerup", base.gameObject, this.attackSpeedStat);
+            Util.PlaySound("sfx_ultron_ult_prep", base.gameObject);
+            this.PlayAnimation("Body", "ChargeBarrage", "FireBeam.playbackRate", this.duration, 0f);
+            if (NetworkServer.active) base.characterBody.AddBuff(RoR2Content.Buffs.Slow50);
+        }
+
+        public override void OnExit()
+        {
+            base.OnExit();
+            if (NetworkServer.active) base.characterBody.RemoveBuff(RoR2Content.Buffs.Slow50);
+        }
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (base.fixedAge >= this.duration && base.isAuthority)
+            {
+                // Only the authority moves the state machine forward; other peers follow it over
+                // the network.
+                this.outer.SetNextState(new Barrage());
+            }
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.PrioritySkill;
+        }
+    }
+}
