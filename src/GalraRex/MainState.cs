@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 using EntityStates;
-using Grumpy;
 
 namespace Ultron.GalraRex
 {
