@@ -36,7 +36,7 @@ namespace Example
         public void Load(Assembly assembly)
         {
             World.OnEvent = Print;
-            if (Plugin) return;
+            if (!ReferenceEquals(Plugin, null)) return;
             Type type = assembly.GetTypes().First(t => t.GetCustomAttribute<BepInPlugin>() != null);
             var info = type.GetCustomAttribute<BepInPlugin>();
             Print($"loading {info.Name} {info.Version} ({info.GUID})");

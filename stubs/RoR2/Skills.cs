@@ -99,7 +99,7 @@ namespace RoR2.Skills
         {
             if (!skillDef || stock >= maxStock) { rechargeStopwatch = 0f; return; }
             // With beginSkillCooldownOnSkillEnd the recharge waits while the skill's own state runs.
-            if (skillDef.beginSkillCooldownOnSkillEnd && stateMachine && stateMachine.state != null && stateMachine.state.GetType() == skillDef.activationState.stateType) return;
+            if (skillDef.beginSkillCooldownOnSkillEnd && stateMachine && (stateMachine.nextState ?? stateMachine.state)?.GetType() == skillDef.activationState.stateType) return;
             rechargeStopwatch += Time.fixedDeltaTime;
             if (rechargeStopwatch >= finalRechargeInterval - 1e-4f)
             {
@@ -134,7 +134,7 @@ namespace RoR2
         public string customName;
         public SerializableEntityStateType initialStateType, mainStateType;
         public EntityState state { get; private set; }
-        private EntityState nextState;
+        internal EntityState nextState;
 
         void Start()
         {
