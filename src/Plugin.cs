@@ -73,11 +73,12 @@ namespace Ultron
             // The bundle and sound bank are loaded first because CreateUltronBody,
             // CreateProjectile and CreateMaterial all read mainAssetBundle. CreateUltronSurvivor
             // must follow CreateUltronBody, since it reads ultronBodyPrefab and
-            // ultronDisplayPrefab, which stay null until that method has run.
+            // ultronDisplayPrefab, which stay null until that method has run. CreateProjectile
+            // runs before CreateUltronBody, whose skins read the orb projectiles.
             CreateAssets();
+            CreateProjectile();
             CreateUltronBody();
             CreateUltronSurvivor();
-            CreateProjectile();
             CreateEffects();
 
             // Registers every entity state this survivor can enter, including follow-up states
@@ -211,7 +212,7 @@ namespace Ultron
             if ((bool)self && (bool)damageInfo.attacker)
             {
                 CharacterBody component = damageInfo.attacker.GetComponent<CharacterBody>();
-                if (component.baseNameToken == "HEL-P")
+                if (component.baseNameToken == "ROB_ULTRON_BODY_NAME")
                 {
                     
                         if ((bool)self.body.teamComponent && (bool)component.teamComponent && self.body.teamComponent.teamIndex == component.teamComponent.teamIndex)
@@ -1019,6 +1020,7 @@ namespace Ultron
             secondGenericSkill.skillName = "Ultrons";
             secondGenericSkill.hideInCharacterSelect = false;
             ultronBodyPrefab.GetComponent<SkillLocator>().secondary = secondGenericSkill;
+            ContentAddition.AddSkillFamily(secondFamily);
 
             #endregion
             #region Utility
@@ -1156,6 +1158,7 @@ namespace Ultron
             specialGenericSkill.skillName = "Ultronu";
             specialGenericSkill.hideInCharacterSelect = false;
             ultronBodyPrefab.GetComponent<SkillLocator>().special = specialGenericSkill;
+            ContentAddition.AddSkillFamily(specialFamily);
             #endregion
 
             
@@ -1189,6 +1192,7 @@ namespace Ultron
             // Subscribed only after both buffs exist, since the hook reads the static fields on
             // every stat recalculation.
             On.RoR2.CharacterBody.RecalculateStats += CharacterBody_RecalculateStats;
+            On.RoR2.HealthComponent.TakeDamageProcess += HealthComponent_TakeDamageProcess;
         }
         /// <summary>
         /// Runs for every body in the game, not only this survivor, and after the original so its

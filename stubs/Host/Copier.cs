@@ -38,7 +38,11 @@ namespace Host
             if (parent != null) root.transform.SetParent(parent, worldPositionStays);
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
-            if (!prefab) World.Refresh(root);
+            if (!prefab)
+            {
+                World.Log($"object {name} at {root.transform.position}{(parent ? " under " + parent.name : "")}");
+                World.Refresh(root);
+            }
             return root;
         }
 

@@ -96,9 +96,10 @@ namespace Host
             if (obj is GameObject g)
             {
                 var all = Subtree(g).ToList();
-                foreach (var o in all) o.m_Active = false;
-                foreach (var o in all) foreach (var c in o.components.ToList()) Finish(c);
-                foreach (var o in all) o.destroyed = true;
+                var parts = all.SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+                foreach (var b in parts.Where(b => b.enabledState)) { b.enabledState = false; Call(b, "OnDisable"); }
+                foreach (var b in parts.Where(b => b.awoken && !b.destroyed)) Call(b, "OnDestroy");
+                foreach (var o in all) { o.m_Active = false; o.destroyed = true; foreach (var c in o.components) c.destroyed = true; }
                 g.transform.parent?.children.Remove(g.transform);
             }
             else if (obj is Component c)

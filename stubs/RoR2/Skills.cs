@@ -143,7 +143,7 @@ namespace RoR2
 
         public void SetNextState(EntityState s) => nextState = s;
         public void SetNextStateToMain() => nextState = EntityStateCatalog.InstantiateState(mainStateType);
-        public bool CanInterruptState(InterruptPriority p) => (nextState ?? state) == null || (nextState ?? state).GetMinimumInterruptPriority() <= p;
+        public bool CanInterruptState(InterruptPriority p) => state == null || state.GetMinimumInterruptPriority() <= p;
         public bool SetInterruptState(EntityState s, InterruptPriority p)
         {
             if (!CanInterruptState(p)) return false;

@@ -37,9 +37,9 @@ namespace Ultron.GalraRex.Beam2
         [SerializeField]
         public float maxTurnSpeed = 8f;
         [SerializeField]
-        public EntityStateGameObject laserPrefabVFX;
+        public EntityStateGameObject laserPrefabVFX = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/MajorAndMinorConstruct/LaserMajorConstruct.prefab").WaitForCompletion();
         [SerializeField]
-        public EntityStateGameObject impactEffectPrefab;
+        public EntityStateGameObject impactEffectPrefab = EntityStates.Commando.CommandoWeapon.FireBarrage.hitEffectPrefab;
 
         public static float staticHealCoefficient = -1f;
 
