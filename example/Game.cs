@@ -147,18 +147,18 @@ namespace Example
         private static GenericSkill SlotOf(SkillLocator l, string name) =>
             name == "primary" ? l.primary : name == "secondary" ? l.secondary : name == "utility" ? l.utility : name == "special" ? l.special : null;
 
-        /// <summary>The player's body at (0, 10, 0) with its crosshair on the HUD; the game hands control over once
-        /// the body has left its spawn state.</summary>
+        /// <summary>The player's body at (0, 10, 0); the game hands control over, and puts the body's crosshair on
+        /// the HUD, once the body has left its spawn state.</summary>
         public void Spawn()
         {
             if (Player) { Print("already spawned"); return; }
             Master ??= NewMaster();
             Player = Master.SpawnBody(new Vector3(0f, 10f, 0f), Quaternion.identity, TeamIndex.Player);
-            Hud = UnityEngine.Object.Instantiate(Player.defaultCrosshairPrefab);
-            Hud.GetComponent<HudElement>().targetCharacterBody = Player;
             Aim();
             var body = Player.GetComponents<EntityStateMachine>().First(m => m.customName == "Body");
-            for (int i = 0; i < 500 && (body.state == null || body.state is EntityStates.SpawnTeleporterState || body.state == null); i++) Step();
+            for (int i = 0; i < 500 && (body.state == null || body.state is EntityStates.SpawnTeleporterState); i++) Step();
+            Hud = UnityEngine.Object.Instantiate(Player.defaultCrosshairPrefab);
+            Hud.GetComponent<HudElement>().targetCharacterBody = Player;
         }
 
         private void Add(string address, TeamIndex team, string[] a)

@@ -17,7 +17,7 @@ namespace Tests
             var s = new Session().Run("variant primary 2", "spawn", "enemy 0 10 20 500", "aim 0 10 20", "hold primary 1");
             Assert.Contains(s.Lines, l => l.EndsWith("Weapon: EnterNanoBeam -> NanoBeam2"));
             var laser = s.Game.Player.GetComponent<ModelLocator>().modelTransform.Find("Muzzle/LaserMajorConstruct(Clone)");
-            Assert.Equal(19f, laser.Find("LaserEnd").position.z, 3);
+            Assert.Equal(17f, laser.Find("LaserEnd").position.z, 3);
             s.Run("hold primary 3", "wait 1");
             Assert.Equal(3, s.Matching("damage 2.75 to CommandoBody(Clone)").Count());
             Assert.Single(s.Matching("sound sfx_ultron_beam on"));

@@ -208,6 +208,7 @@ namespace RoR2
         {
             if (!alive || amount <= 0f) return 0f;
             float healed = Mathf.Min(amount, fullHealth - health);
+            if (healed <= 0f) return 0f;
             health += healed;
             World.Log($"heal {healed:0.####} to {name}, health {health:0.####}/{fullHealth:0.####}");
             return healed;

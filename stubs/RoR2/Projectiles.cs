@@ -51,6 +51,8 @@ namespace RoR2.Projectile
             }
             if (hit.distance == 0f && !hit.hurtBox && hit.normal == Vector3.zero) { transform.position += transform.forward * step; return; }
             impacted = true;
+            // It touches a hurtbox on the hurtbox's surface.
+            if (hit.hurtBox) hit.point = hit.hurtBox.transform.position + hit.normal * hit.hurtBox.worldRadius;
             transform.position = hit.point;
             World.Log($"projectile {name} impact on {(hit.hurtBox ? hit.hurtBox.healthComponent.name : "the ground")} at {hit.point}");
             var info = new ProjectileImpactInfo { estimatedPointOfImpact = hit.point, estimatedImpactNormal = hit.normal };
