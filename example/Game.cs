@@ -199,7 +199,6 @@ namespace Example
                 input.skill4.PushState(down.Contains("special"));
                 input.jump.PushState(down.Contains("jump"));
                 input.rawSprintInput.PushState(down.Contains("sprint"));
-                input.sprint.PushState(down.Contains("sprint"));
                 Aim();
             }
             World.StepOnce();

@@ -18,7 +18,6 @@ namespace Host
         static readonly List<GameObject> live = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(float at, Object obj)> pendingDestroy = new List<(float, Object)>();
-        static readonly List<(float at, Action act)> timers = new List<(float, Action)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         public static IEnumerable<GameObject> Live => live.Where(g => g && g.IsLive).ToList();
@@ -33,12 +32,11 @@ namespace Host
         public static void Reset()
         {
             foreach (var g in live.ToList()) if (g && g.IsLive && g.transform.parent == null) DestroyNow(g);
-            live.Clear(); behaviours.Clear(); pendingDestroy.Clear(); timers.Clear(); Events.Clear();
+            live.Clear(); behaviours.Clear(); pendingDestroy.Clear(); Events.Clear();
             Time = 0f;
         }
 
         internal static void Register(GameObject g) => live.Add(g);
-        internal static void After(float t, Action a) => timers.Add((Time + t, a));
 
         internal static void Call(object target, string name)
         {
@@ -129,7 +127,7 @@ namespace Host
             foreach (var p in due) DestroyNow(p.obj);
         }
 
-        /// <summary>One fixed step: Start for new behaviours, FixedUpdate, Update, timers, then destruction.</summary>
+        /// <summary>One fixed step: Start for new behaviours, FixedUpdate, Update, then destruction.</summary>
         public static void StepOnce()
         {
             var snapshot = behaviours.Where(b => !b.destroyed).ToList();
@@ -140,17 +138,10 @@ namespace Host
             foreach (var b in snapshot)
                 if (!b.destroyed && b.enabledState && b.started) Call(b, "Update");
             Time += Step;
-            var due = timers.Where(x => x.at <= Time + 1e-4f).ToList();
-            foreach (var x in due) { timers.Remove(x); x.act(); }
             EndOfFrame();
             behaviours.RemoveAll(b => b.destroyed);
             live.RemoveAll(g => g.destroyed);
         }
 
-        public static void Run(float seconds)
-        {
-            int steps = (int)Math.Round(seconds / Step);
-            for (int i = 0; i < steps; i++) StepOnce();
-        }
     }
 }

@@ -16,10 +16,7 @@ namespace RoR2
     {
         public int mask;
         public static TeamMask all => new TeamMask { mask = ~0 };
-        public static TeamMask none => new TeamMask();
         public bool HasTeam(TeamIndex t) => t >= 0 && (mask & (1 << (int)t)) != 0;
-        public void AddTeam(TeamIndex t) => mask |= 1 << (int)t;
-        public static TeamMask GetEnemyTeams(TeamIndex t) { var m = all; m.mask &= ~(1 << (int)t); return m; }
     }
 
     public class TeamComponent : MonoBehaviour
@@ -27,7 +24,6 @@ namespace RoR2
         private static readonly Dictionary<TeamIndex, List<TeamComponent>> members = new Dictionary<TeamIndex, List<TeamComponent>>();
         [SerializeField] private TeamIndex _teamIndex = TeamIndex.None;
         private bool listed;
-        public CharacterBody body => GetComponent<CharacterBody>();
 
         public TeamIndex teamIndex
         {
@@ -78,9 +74,8 @@ namespace RoR2
         public GameObject _defaultCrosshairPrefab, sprintCrosshairPrefabOverride, preferredPodPrefab;
         public SerializableEntityStateType preferredInitialStateType;
 
-        public float maxHealth, maxShield, moveSpeed, acceleration, damage, attackSpeed, crit, regen;
+        public float maxHealth, maxShield, moveSpeed, acceleration, damage, attackSpeed, crit;
         public int maxJumpCount;
-        public float level = 1f;
         public CharacterMaster master;
         private bool sprinting;
         private readonly List<BuffDef> buffs = new List<BuffDef>();
@@ -92,9 +87,6 @@ namespace RoR2
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public GameObject defaultCrosshairPrefab => _defaultCrosshairPrefab;
         public Vector3 corePosition => transform.position;
-        public Vector3 footPosition => transform.position;
-        public Vector3 aimOrigin => transform.position;
-        public bool isPlayerControlled => master != null;
         public IEnumerable<BuffDef> activeBuffs => buffs.Distinct();
 
         public bool isSprinting
@@ -113,7 +105,6 @@ namespace RoR2
         {
             self.maxHealth = self.baseMaxHealth;
             self.maxShield = self.baseMaxShield;
-            self.regen = self.baseRegen;
             self.damage = self.baseDamage;
             self.attackSpeed = self.baseAttackSpeed;
             self.crit = self.baseCrit;
@@ -124,7 +115,6 @@ namespace RoR2
         }
 
         public bool HasBuff(BuffDef b) => b != null && buffs.Contains(b);
-        public int GetBuffCount(BuffDef b) => buffs.Count(x => x == b);
         public void AddBuff(BuffDef b)
         {
             if (b == null || (!b.canStack && HasBuff(b))) return;
@@ -260,12 +250,11 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool d) { wasDown = down; down = d; }
         }
         public Vector3 aimDirection = Vector3.forward;
         public Vector3 moveVector;
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, rawSprintInput;
+        public ButtonState skill1, skill2, skill3, skill4, jump, rawSprintInput;
         public Vector3 aimOrigin => transform.position;
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
@@ -285,7 +274,6 @@ namespace RoR2
 
     public class RigidbodyDirection : MonoBehaviour { public Vector3 aimDirection = Vector3.forward; }
     public class EquipmentSlot : MonoBehaviour { }
-    public class SetStateOnHurt : MonoBehaviour { }
 
     public class ModelLocator : MonoBehaviour
     {
@@ -298,7 +286,6 @@ namespace RoR2
         [Serializable] public struct NameTransformPair { public string name; public Transform transform; }
         public NameTransformPair[] transformPairs = new NameTransformPair[0];
         public Transform FindChild(string n) => transformPairs.FirstOrDefault(p => p.name == n).transform;
-        public Transform FindChild(int i) => i >= 0 && i < transformPairs.Length ? transformPairs[i].transform : null;
         public int FindChildIndex(string n) => Array.FindIndex(transformPairs, p => p.name == n);
         /// <summary>The asset list's "+ ChildLocator all=true" names every descendant by its own name.</summary>
         public bool all { get => transformPairs.Length > 0; set { if (value) transformPairs = World.Subtree(gameObject).Skip(1).Select(g => new NameTransformPair { name = g.name, transform = g.transform }).ToArray(); } }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider;
         public HurtBox hurtBox;
-        public Transform transform => hurtBox ? hurtBox.transform : null;
     }
 
     public static class Physics
@@ -164,7 +163,7 @@ namespace RoR2
     public class BulletAttack
     {
         public enum FalloffModel { None, DefaultBullet, Buckshot }
-        public GameObject owner, weapon, hitEffectPrefab, tracerEffectPrefab;
+        public GameObject owner, weapon, hitEffectPrefab;
         public Vector3 origin, aimVector;
         public string muzzleName = "";
         public float maxDistance = 200f, minSpread, maxSpread, radius, damage = 1f, procCoefficient = 1f, force;
@@ -240,11 +239,10 @@ namespace RoR2
     {
         public enum SortMode { None, Distance, Angle, DistanceAndAngle }
         public TeamMask teamMaskFilter = TeamMask.all;
-        public bool filterByLoS = true, filterByDistinctEntity;
+        public bool filterByLoS = true;
         public Vector3 searchOrigin, searchDirection;
         public SortMode sortMode = SortMode.Distance;
-        public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity, maxAngleFilter = 180f;
-        public GameObject viewer;
+        public float maxDistanceFilter = float.PositiveInfinity, maxAngleFilter = 180f;
         private List<HurtBox> candidates = new List<HurtBox>();
 
         /// <summary>Bullseye hurtboxes of the masked teams within the distance and the angle of the search direction.</summary>
@@ -253,7 +251,7 @@ namespace RoR2
             candidates = HurtBox.All.Where(h => h.isBullseye && teamMaskFilter.HasTeam(h.teamIndex)).Where(h =>
             {
                 Vector3 to = h.transform.position - searchOrigin;
-                return to.magnitude >= minDistanceFilter && to.magnitude <= maxDistanceFilter && (maxAngleFilter >= 180f || Vector3.Angle(searchDirection, to) <= maxAngleFilter);
+                return to.magnitude <= maxDistanceFilter && (maxAngleFilter >= 180f || Vector3.Angle(searchDirection, to) <= maxAngleFilter);
             }).ToList();
             if (sortMode != SortMode.None)
                 candidates = candidates.OrderBy(h => sortMode == SortMode.Angle ? Vector3.Angle(searchDirection, h.transform.position - searchOrigin) : (h.transform.position - searchOrigin).sqrMagnitude).ToList();

@@ -59,7 +59,6 @@ namespace RoR2.Skills
         public float finalRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
         public float cooldownRemaining => stock >= maxStock ? 0f : finalRechargeInterval - rechargeStopwatch;
         public EntityStateMachine stateMachine { get; private set; }
-        public CharacterBody characterBody => GetComponent<CharacterBody>();
 
         void Awake() { if (_skillFamily) Assign(_skillFamily.defaultSkillDef); }
 
@@ -84,7 +83,6 @@ namespace RoR2.Skills
             rechargeStopwatch = 0f;
         }
 
-        public bool IsReady() => skillDef && skillDef.IsReady(this);
         public bool CanExecute() => skillDef && skillDef.CanExecute(this);
         public bool ExecuteIfReady()
         {

@@ -8,12 +8,10 @@ using Host;
 
 namespace UnityEngine
 {
-    public class Shader : Object { }
     public class AnimationCurve { }
     public class Material : Object
     {
         public Dictionary<string, object> properties = new Dictionary<string, object>();
-        public Shader shader;
         public void SetTexture(string n, Texture t) => properties[n] = t;
         public Texture GetTexture(string n) => properties.TryGetValue(n, out var v) ? v as Texture : null;
         public void SetColor(string n, Color c) => properties[n] = c;
@@ -24,7 +22,6 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     }
     public class Texture : Object { }
-    public class Texture2D : Texture { }
     public class Sprite : Object { }
     public class Mesh : Object { }
 
@@ -33,51 +30,27 @@ namespace UnityEngine
         [SerializeField] private bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public Material material;
-        public Material sharedMaterial { get => material; set => material = value; }
-        public Material[] sharedMaterials { get => new[] { material }; set => material = value.Length > 0 ? value[0] : null; }
-        public Rendering.ShadowCastingMode shadowCastingMode;
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
     public class ParticleSystemRenderer : Renderer { public Material trailMaterial; }
     public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
     public class LineRenderer : Renderer { public float widthMultiplier = 1f; }
-    public class MeshFilter : Component { public Mesh sharedMesh; }
-    public class ParticleSystem : Component { }
-    public class Light : Behaviour { public float range = 10f; public float intensity = 1f; public Color color = Color.white; }
+    public class Light : Behaviour { public float range = 10f; }
 
     public class Animator : Behaviour
     {
         public Dictionary<string, float> floats = new Dictionary<string, float>();
-        public float speed = 1f;
-        public void SetFloat(string n, float v) => floats[n] = v;
-        public void SetFloat(int id, float v) => floats[id.ToString()] = v;
-        public void SetFloat(int id, float v, float damp, float dt) => SetFloat(id, v);
-        public void SetFloat(string n, float v, float damp, float dt) => SetFloat(n, v);
-        public float GetFloat(string n) => floats.TryGetValue(n, out var v) ? v : 0f;
-        public void SetBool(string n, bool v) { }
-        public void SetBool(int id, bool v) { }
+        public void SetFloat(int id, float v, float damp, float dt) => floats[id.ToString()] = v;
         public int GetLayerIndex(string layer) => layer == "Body" ? 0 : -1;
         public void Play(string state, int layer) => World.Log($"animation {name}: {state}");
-        public void Play(string state, int layer, float t) => Play(state, layer);
-        public void CrossFadeInFixedTime(string state, float fade, int layer) => Play(state, layer);
-        public void Update(float dt) { }
-        public bool isInitialized => true;
-        public int parameterCount => 0;
     }
 
-    public class Collider : Component { public bool enabled = true; public bool isTrigger; }
-    public class SphereCollider : Collider { public float radius = 0.5f; }
+    public class Collider : Component { }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public float mass = 1f;
-        public bool isKinematic;
-        public bool useGravity;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) => velocity += mode == ForceMode.VelocityChange ? f : f / mass * (mode == ForceMode.Impulse ? 1f : Time.fixedDeltaTime);
-        public void MovePosition(Vector3 p) => transform.position = p;
     }
 
     public static class Resources
@@ -110,7 +83,6 @@ namespace UnityEngine
         {
             private readonly T result;
             public AsyncOperationHandle(T result) { this.result = result; }
-            public T Result => result;
             public T WaitForCompletion() => result;
         }
     }

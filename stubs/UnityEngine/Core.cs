@@ -9,20 +9,14 @@ namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Impulse, VelocityChange, Acceleration }
 
     public class Object
     {
         internal bool destroyed;
         private string m_Name = "";
         public virtual string name { get => m_Name; set => m_Name = value; }
-        public HideFlags hideFlags;
-        public int GetInstanceID() => GetHashCode();
         public override string ToString() => name;
 
         public static bool operator ==(Object a, Object b)
@@ -39,14 +33,12 @@ namespace UnityEngine
         public static void Destroy(Object obj) => World.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object obj) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Copier.Instantiate(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copier.Instantiate(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Copier.Instantiate(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Copier.Instantiate(original, null, false, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Copier.Instantiate(original, parent, false, position, rotation);
-        public static T[] FindObjectsOfType<T>() where T : Object => World.Live.SelectMany(g => g.GetComponents<T>()).ToArray();
     }
 
     public class ScriptableObject : Object
@@ -108,7 +100,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type t) => components.FirstOrDefault(c => !c.destroyed && t.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T c) { c = GetComponent<T>(); return c != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -142,10 +133,8 @@ namespace UnityEngine
         public GameObject gameObject { get => go; internal set => go = value; }
         public Transform transform => go.transform;
         public override string name { get => go?.name; set { if (go != null) go.name = value; } }
-        public string tag => go.tag;
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
-        public bool TryGetComponent<T>(out T c) => go.TryGetComponent(out c);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
@@ -168,8 +157,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, enabledState, started;
-        public void Invoke(string method, float time) => World.After(time, () => { if (this) World.Call(this, method); });
-        public void CancelInvoke() { }
     }
 
     public class Transform : Component, System.Collections.IEnumerable
@@ -190,7 +177,6 @@ namespace UnityEngine
 
         internal void parentInternal(Transform p) { m_Parent = p; p.children.Add(this); }
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
         public System.Collections.IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -220,7 +206,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public Vector3 position
         {
@@ -234,10 +219,7 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Transform Find(string path)
         {
@@ -249,30 +231,16 @@ namespace UnityEngine
             }
             return t;
         }
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
     }
 
     public class RectTransform : Transform
     {
-        public Vector2 sizeDelta;
-        public Vector2 anchoredPosition;
     }
 
     public static class Time
     {
         public static float fixedDeltaTime => World.Step;
         public static float deltaTime => World.Step;
-        public static float time => World.Time;
-        public static float fixedTime => World.Time;
-        public static float timeScale = 1f;
     }
 
-    public static class Debug
-    {
-        public static void Log(object o) => World.Log("debug: " + o);
-        public static void LogWarning(object o) => World.Log("warning: " + o);
-        public static void LogError(object o) => World.Log("error: " + o);
-    }
-
-    public static class Application { public static bool isBatchMode => true; }
 }
