@@ -12,15 +12,10 @@ namespace Host
 {
     public static class Copier
     {
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        public static Object Instantiate(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (original is GameObject g)
-                return Copy(g, g.name + "(Clone)", false, parent, worldPositionStays, position, rotation);
-            if (original is Component c)
-            {
-                var copy = Copy(c.gameObject, c.gameObject.name + "(Clone)", false, parent, worldPositionStays, position, rotation);
-                return copy.components[c.gameObject.components.IndexOf(c)];
-            }
+                return Copy(g, g.name + "(Clone)", false, parent, position, rotation);
             var clone = (Object)Activator.CreateInstance(original.GetType());
             CopyFields(original, clone, new Dictionary<Object, Object>());
             clone.name = original.name + "(Clone)";
@@ -28,14 +23,14 @@ namespace Host
         }
 
         /// <summary>Copies g; a prefab copy is an inactive holder (no lifecycle), a live copy gets Awake and OnEnable.</summary>
-        public static GameObject Copy(GameObject g, string name, bool prefab, Transform parent = null, bool worldPositionStays = false, Vector3? position = null, Quaternion? rotation = null)
+        public static GameObject Copy(GameObject g, string name, bool prefab, Transform parent = null, Vector3? position = null, Quaternion? rotation = null)
         {
             var map = new Dictionary<Object, Object>();
             var root = CopyTree(g, null, map, prefab);
             root.name = name;
             foreach (var pair in map.ToList())
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map);
-            if (parent != null) root.transform.SetParent(parent, worldPositionStays);
+            if (parent != null) root.transform.SetParent(parent, false);
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
             if (!prefab)
@@ -120,14 +115,12 @@ namespace Host
             }
             if (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false))
             {
-                object copy = t.IsValueType ? v : Activator.CreateInstance(t);
-                if (t.IsValueType) copy = RuntimeHelpersCopy(v);
+                // Structs and serializable classes are made anew, with their serialized fields copied.
+                object copy = Activator.CreateInstance(t);
                 CopyFields(v, copy, map);
                 return copy;
             }
             return v;
         }
-
-        static object RuntimeHelpersCopy(object boxed) => typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(boxed, null);
     }
 }

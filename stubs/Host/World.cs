@@ -13,7 +13,6 @@ namespace Host
     {
         public const float Step = 0.02f;
         public static float Time { get; private set; }
-        public static readonly List<string> Events = new List<string>();
         public static Action<string> OnEvent;
         static readonly List<GameObject> live = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -25,14 +24,13 @@ namespace Host
         public static void Log(string message)
         {
             string line = $"[{Time,6:0.00}] {message}";
-            Events.Add(line);
             OnEvent?.Invoke(line);
         }
 
         public static void Reset()
         {
             foreach (var g in live.ToList()) if (g && g.IsLive && g.transform.parent == null) DestroyNow(g);
-            live.Clear(); behaviours.Clear(); pendingDestroy.Clear(); Events.Clear();
+            live.Clear(); behaviours.Clear(); pendingDestroy.Clear();
             Time = 0f;
         }
 

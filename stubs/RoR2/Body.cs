@@ -217,15 +217,12 @@ namespace RoR2
     {
         public GameObject bodyPrefab;
         public Loadout loadout = new Loadout();
-        private CharacterBody body;
-        public CharacterBody GetBody() => body;
-        public GameObject GetBodyObject() => body ? body.gameObject : null;
 
         /// <summary>Spawns the body and applies this master's loadout to its skills and skin.</summary>
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation, TeamIndex team)
         {
             var g = Instantiate(bodyPrefab, position, rotation);
-            body = g.GetComponent<CharacterBody>();
+            var body = g.GetComponent<CharacterBody>();
             body.master = this;
             body.teamComponent.teamIndex = team;
             foreach (var skill in g.GetComponents<RoR2.Skills.GenericSkill>())

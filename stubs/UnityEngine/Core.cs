@@ -34,11 +34,9 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Copier.Instantiate(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copier.Instantiate(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Copier.Instantiate(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Copier.Instantiate(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Copier.Instantiate(original, parent, false, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Copier.Instantiate(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copier.Instantiate(original, parent, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Copier.Instantiate(original, null, position, rotation);
     }
 
     public class ScriptableObject : Object
@@ -159,7 +157,7 @@ namespace UnityEngine
         internal bool awoken, enabledState, started;
     }
 
-    public class Transform : Component, System.Collections.IEnumerable
+    public class Transform : Component
     {
         private Transform m_Parent;
         internal readonly List<Transform> children = new List<Transform>();
@@ -179,7 +177,6 @@ namespace UnityEngine
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
-        public System.Collections.IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -219,7 +216,7 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 forward => rotation * Vector3.forward;
 
         public Transform Find(string path)
         {
