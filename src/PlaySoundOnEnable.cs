@@ -16,6 +16,8 @@ namespace Ultron
         {
             this.soundString = s;
 
+            if (this.playID != 0)
+                AkSoundEngine.StopPlayingID(this.playID);
             this.playID = Util.PlaySound(this.soundString, this.gameObject);
         }
 

@@ -65,13 +65,11 @@ namespace Ultron
                 SoundAPI.SoundBanks.Add(array);
             }
 
-            // CreateUltronBody runs before CreateProjectile, but the Jellyfish skin reads
-            // basicOrbProjectile and ultOrbProjectile. Those fields are still null at that point,
-            // so the ghost replacements get null projectilePrefab entries unless the order is
-            // swapped.
+            // CreateProjectile runs before CreateUltronBody, because the Jellyfish skin reads
+            // basicOrbProjectile and ultOrbProjectile for its ghost replacements.
+            CreateProjectile();
             CreateUltronBody();
             CreateUltronSurvivor();
-            CreateProjectile();
             CreateEffects();
 
             // Every state class referenced by a SkillDef or an EntityStateMachine must be
@@ -165,7 +163,7 @@ namespace Ultron
         {
             // The Commando material is cached in commandoMat after the first call, so later calls
             // skip the resource load.
-            if (!commandoMat) commandoMat = Resources.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
+            if (!commandoMat) commandoMat = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
             Material mat = UnityEngine.Object.Instantiate<Material>(commandoMat);
             Material tempMat = mainAssetBundle.LoadAsset<Material>(materialName);
             if (!tempMat) return commandoMat;
@@ -412,7 +410,7 @@ namespace Ultron
             component.sprintCrosshairPrefabOverride = ultronCrosshair;
             // Only Captain's spread curve and internal bloom are borrowed. The decay time is set
             // separately to 0.1 seconds.
-            var StupidRandomCBforSpreadValues = Resources.Load<GameObject>("Prefabs/CharacterBodies/CaptainBody").GetComponent<CharacterBody>();
+            var StupidRandomCBforSpreadValues = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CaptainBody").GetComponent<CharacterBody>();
             component.spreadBloomCurve = StupidRandomCBforSpreadValues.spreadBloomCurve;
             component.spreadBloomDecayTime = 0.1f;
             component.spreadBloomInternal = StupidRandomCBforSpreadValues.spreadBloomInternal;
@@ -792,8 +790,6 @@ namespace Ultron
                 primaryGenericSkill.skillName = "UltronPrimary";
                 primaryGenericSkill.hideInCharacterSelect = false;
                 ultronBodyPrefab.GetComponent<SkillLocator>().primary = primaryGenericSkill;
-                // The secondary and special families are never passed to
-                // ContentAddition.AddSkillFamily, unlike the primary and utility families.
                 ContentAddition.AddSkillFamily(skillFamilyPrimary);
             }
 
@@ -870,6 +866,7 @@ namespace Ultron
                 secondaryGenericSkill.skillName = "Ultrons";
                 secondaryGenericSkill.hideInCharacterSelect = false;
                 ultronBodyPrefab.GetComponent<SkillLocator>().secondary = secondaryGenericSkill;
+                ContentAddition.AddSkillFamily(skillFamilySecondary);
             }
 
             //utility
@@ -993,6 +990,7 @@ namespace Ultron
                 specialGenericSkill.skillName = "Ultronu";
                 specialGenericSkill.hideInCharacterSelect = false;
                 ultronBodyPrefab.GetComponent<SkillLocator>().special = specialGenericSkill;
+                ContentAddition.AddSkillFamily(skillFamilySpecial);
             }
             #endregion
 

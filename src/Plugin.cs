@@ -104,7 +104,7 @@ namespace Ultron
             #region Assets
             // The third argument is false. The tracker is a local visual and is not registered for
             // networking, unlike the projectiles, body, display and master below, which pass true.
-            trackerPrefab = PrefabAPI.InstantiateClone(Resources.Load<GameObject>("Prefabs/HuntressTrackingIndicator"), "RobUltronTrackerPrefab", false);
+            trackerPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/HuntressTrackingIndicator"), "RobUltronTrackerPrefab", false);
             trackerPrefab.transform.Find("Core Pip").GetComponent<SpriteRenderer>().sprite = Addressables.LoadAssetAsync<Sprite>("RoR2/DLC3/Drone Tech/texHealingIcon.png").WaitForCompletion();
             // An alpha of 50/255 is about 0.2, so the pip is faint.
             trackerPrefab.transform.Find("Core Pip").GetComponent<SpriteRenderer>().color = new Color(0.5f, 1f, 0.5f, 50f / 255f);
@@ -240,7 +240,7 @@ namespace Ultron
         public static Material CreateMaterial(string materialName, float emission, Color emissionColor, float normalStrength)
         {
             // Loaded once and cached in a static field, so later calls reuse it.
-            if (!commandoMat) commandoMat = Resources.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
+            if (!commandoMat) commandoMat = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
 
             Material material = UnityEngine.Object.Instantiate<Material>(commandoMat);
             Material newMaterial = mainAssetBundle.LoadAsset<Material>(materialName);
@@ -511,11 +511,11 @@ namespace Ultron
             bodyComponent.bodyFlags = CharacterBody.BodyFlags.ImmuneToExecutes;
 
             //spreadbloom stuff from captain
-            bodyComponent.spreadBloomCurve = Resources.Load<GameObject>("Prefabs/CharacterBodies/CaptainBody").GetComponent<CharacterBody>().spreadBloomCurve;
+            bodyComponent.spreadBloomCurve = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CaptainBody").GetComponent<CharacterBody>().spreadBloomCurve;
             // The bloom curve and internal value are borrowed from CaptainBody, and only the decay
             // time is set here, at 0.1 seconds.
             bodyComponent.spreadBloomDecayTime = 0.1f;
-            bodyComponent.spreadBloomInternal = Resources.Load<GameObject>("Prefabs/CharacterBodies/CaptainBody").GetComponent<CharacterBody>().spreadBloomInternal;
+            bodyComponent.spreadBloomInternal = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CaptainBody").GetComponent<CharacterBody>().spreadBloomInternal;
 
             bodyComponent._defaultCrosshairPrefab = crosshairPrefab;
             // The same spawn state is also set on the first state machine below, so both entry

@@ -17,6 +17,7 @@ namespace Tests
             Assert.Contains("skins: Default, Jellyfish, Wisp, Ultron", registered);
             Assert.Contains("projectiles (5)", registered);
             Assert.Contains("buffs (2): bdUltronSpeed, bdUltronSlow", registered);
+            Assert.Contains("skill families (4)", registered);
             Assert.Contains("entity states (15)", registered);
             Assert.Contains("EndNanoBeam", registered);
         }

@@ -1,6 +1,6 @@
 // Stand-in for the host engine's assets and built-in components: blank materials, textures,
 // sprites and meshes, renderers, lights, animators, rigidbodies, and the ways to load assets
-// (Resources, AssetBundle, Addressables), all served from Host.AssetText data.
+// (AssetBundle, Addressables), all served from Host.AssetText data.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,11 +51,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-    }
-
-    public static class Resources
-    {
-        public static T Load<T>(string path) where T : Object => AssetText.Game.Load<T>(path);
     }
 
     public class AssetBundle : Object
