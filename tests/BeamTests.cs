@@ -12,7 +12,7 @@ namespace Tests
         static EntityStateMachine Weapon(Session s) => s.Game.Player.GetComponents<EntityStateMachine>().First(m => m.customName == "Weapon");
 
         [Fact]
-        public void Job5_PlasmaCutterChargesThenShootsWhileHeldAndStopsOnRelease()
+        public void PlasmaCutterChargesThenShootsWhileHeldAndStopsOnRelease()
         {
             var s = new Session().Run("variant primary 2", "spawn", "enemy 0 10 20 500", "aim 0 10 20", "hold primary 1");
             Assert.Contains(s.Lines, l => l.EndsWith("Weapon: EnterNanoBeam -> NanoBeam2"));
@@ -49,7 +49,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job14_TheSurvivorsHitOnItsOwnTeamHealsThatAmountInstead()
+        public void TheSurvivorsHitOnItsOwnTeamHealsThatAmountInstead()
         {
             var s = new Session().Run("spawn", "ally 0 10 20 10", "aim 0 10 20", "press primary", "wait 2");
             Assert.True(s.Matching("heal 4.8125 to Drone2Body(Clone)").Count() > 1);

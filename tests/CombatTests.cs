@@ -9,7 +9,7 @@ namespace Tests
         static CharacterBody Body(string name) => Host.World.Live.Select(g => g.GetComponent<CharacterBody>()).First(b => b && b.name == name);
 
         [Fact]
-        public void Job3_EncephaloRayTicksAlongTheAimThenBlastsTheAimPointWhileSlowed()
+        public void EncephaloRayTicksAlongTheAimThenBlastsTheAimPointWhileSlowed()
         {
             var s = new Session().Run("spawn", "enemy 0 10 20 500", "aim 0 10 20", "press primary", "wait 0.1");
             var player = s.Game.Player;
@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_RepulsorBlastHurtsEnemiesAndHealsAlliesAroundItsImpact()
+        public void RepulsorBlastHurtsEnemiesAndHealsAlliesAroundItsImpact()
         {
             var s = new Session().Run("variant primary 1", "spawn", "enemy 0 10 20 500", "ally 4 10 20 10", "aim 0 10 20", "press primary");
             Assert.Single(s.Matching("projectile RobUltronBasicOrbProjectile fired by RobUltronBody(Clone) from (0, 10, 0) damage 35.2 speed 250"));
@@ -35,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job7_NeutralizeFiresTheTazerAt70PercentAndSpendsOneOfThreeCharges()
+        public void NeutralizeFiresTheTazerAt70PercentAndSpendsOneOfThreeCharges()
         {
             var s = new Session().Run("variant secondary 1", "spawn", "enemy 0 10 20 500", "aim 0 10 20", "press secondary");
             var slot = s.Game.Player.skillLocator.secondary;
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job9_ExterminateChargesThenFiresFiveHealingOrbs()
+        public void ExterminateChargesThenFiresFiveHealingOrbs()
         {
             var s = new Session().Run("spawn", "enemy 0 10 30 2000", "ally 3 10 30 10", "aim 0 10 30", "press special", "wait 1.2");
             Assert.Empty(s.Matching("projectile RobUltronOrbProjectile fired"));
@@ -70,7 +70,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_PulseCannonFiresOneOrbOfAllHeldChargesAndPushesTheBodyBack()
+        public void PulseCannonFiresOneOrbOfAllHeldChargesAndPushesTheBodyBack()
         {
             var s = new Session().Run("variant special 1", "spawn", "enemy 0 10 30 5000", "aim 0 10 30", "press special", "wait 1.3");
             var player = s.Game.Player;

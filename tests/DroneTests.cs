@@ -13,7 +13,7 @@ namespace Tests
         static GameObject Live(string name) => World.Live.FirstOrDefault(g => g.name == name);
 
         [Fact]
-        public void Job12_TheReticleShowsShockOverAnEnemyHealOverAnAllyAndNothingWithoutTarget()
+        public void TheReticleShowsShockOverAnEnemyHealOverAnAllyAndNothingWithoutTarget()
         {
             var s = new Session().Run("spawn", "enemy 0 10 20", "ally 20 10 0 10", "aim 0 10 20", "wait 0.2");
             Assert.Contains("tracked: CommandoBody(Clone), shock style", s.Status());
@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_PatchSendsADroneThatShocksTheEnemyEachSecondThenBursts()
+        public void PatchSendsADroneThatShocksTheEnemyEachSecondThenBursts()
         {
             var s = new Session().Run("spawn", "enemy 0 10 20 500", "aim 0 10 20", "wait 0.2", "press secondary", "wait 0.1");
             var drone = Live("RobUltronHelperDrone(Clone)");
@@ -80,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job11_SkinsChangeTheModelTheOrbGhostsAndTheDrone()
+        public void SkinsChangeTheModelTheOrbGhostsAndTheDrone()
         {
             foreach (var (skin, mesh, ghost, drone) in new[] { (0, "meshHELP", "RobUltronBasicOrbProjectileGhost", "RobUltronHelperDrone"), (1, "meshJellyfish", "VagrantCannonGhost", "RobJellyDrone"), (2, "meshWisp", "WispCannonGhost", "RobWispDrone"), (3, "meshUltron", "RobUltronBasicOrbProjectileGhost", "RobUltronDrone") })
             {
@@ -94,7 +94,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job13_TheCrosshairsInnerCircleTurnsAndHidesWhileSlowed()
+        public void TheCrosshairsInnerCircleTurnsAndHidesWhileSlowed()
         {
             var s = new Session().Run("spawn", "wait 1");
             Assert.Contains("crosshair inner circle: angle 100, shown", s.Status());

@@ -10,7 +10,7 @@ namespace Tests
         static Transform Part(CharacterBody body, string name) => body.GetComponent<ModelLocator>().modelTransform.GetComponent<ChildLocator>().FindChild(name);
 
         [Fact]
-        public void Job2_SpawnsIntoMainStateThenJumpClimbsSprintDescendsAndMoveMoves()
+        public void SpawnsIntoMainStateThenJumpClimbsSprintDescendsAndMoveMoves()
         {
             var s = new Session().Run("spawn", "wait 2");
             var body = s.Game.Player;
@@ -31,7 +31,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job8_FleeDashesAlongTheMoveInputAddsBarrierAndTheSpeedBuffThenCoolsDownFromItsEnd()
+        public void FleeDashesAlongTheMoveInputAddsBarrierAndTheSpeedBuffThenCoolsDownFromItsEnd()
         {
             var s = new Session().Run("spawn", "move 1 0 0", "press utility", "wait 0.04");
             var body = s.Game.Player;

@@ -7,7 +7,7 @@ namespace Tests
     public class LoadTests
     {
         [Fact]
-        public void Job1_LoaderCreatesPluginAndAwakeRegistersTheSurvivor()
+        public void LoaderCreatesPluginAndAwakeRegistersTheSurvivor()
         {
             var s = new Session();
             string registered = string.Join("\n", s.Game.Registered());
