@@ -57,17 +57,17 @@ namespace Ultron
         {
             // The name must match the embedded resource exactly. If it does not,
             // GetManifestResourceStream returns null.
-            using (Stream manifestResourceStream2 = Assembly.GetExecutingAssembly().GetManifestResourceStream("Ultron.ultron"))
+            using (Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Ultron.ultron"))
             {
-                mainAssetBundle = AssetBundle.LoadFromStream(manifestResourceStream2);
+                mainAssetBundle = AssetBundle.LoadFromStream(manifestResourceStream);
             }
             // The whole bank is copied into a byte array, because SoundAPI takes bytes rather than
             // a stream. The stream can then be disposed straight away.
-            using (Stream manifestResourceStream2 = Assembly.GetExecutingAssembly().GetManifestResourceStream("Ultron.ultron_bank.bnk"))
+            using (Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Ultron.ultron_bank.bnk"))
             {
-                byte[] array = new byte[manifestResourceStream2.Length];
-                manifestResourceStream2.Read(array, 0, array.Length);
-                SoundAPI.SoundBanks.Add(array);
+                byte[] soundBankBytes = new byte[manifestResourceStream.Length];
+                manifestResourceStream.Read(soundBankBytes, 0, soundBankBytes.Length);
+                SoundAPI.SoundBanks.Add(soundBankBytes);
             }
             
             // The bundle and sound bank are loaded first because CreateUltronBody,
@@ -127,7 +127,7 @@ namespace Ultron
             {
                 // Skips renderers whose objects are null or destroyed, which compare false in
                 // Unity.
-                if ((bool)rend)
+                if (rend)
                 {
                     rend.sprite = Addressables.LoadAssetAsync<Sprite>("RoR2/Base/Engi/texUIEngiMissileLockedOn.png").WaitForCompletion();
                     rend.gameObject.transform.localPosition = new Vector3(0.19f, 0f, 0f);
@@ -144,7 +144,7 @@ namespace Ultron
             Aura.transform.localScale = Vector3.one;
             foreach (SpriteRenderer rend in Aura.GetComponentsInChildren<SpriteRenderer>())
             {
-                if ((bool)rend)
+                if (rend)
                 {
                     rend.sprite = Addressables.LoadAssetAsync<Sprite>("RoR2/Base/Engi/texUIEngiMissileLockedOn.png").WaitForCompletion();
                     rend.gameObject.transform.localPosition = new Vector3(0.19f, 0f, 0f);
@@ -209,13 +209,13 @@ namespace Ultron
 
         private void HealthComponent_TakeDamageProcess(On.RoR2.HealthComponent.orig_TakeDamageProcess orig, HealthComponent self, DamageInfo damageInfo)
         {
-            if ((bool)self && (bool)damageInfo.attacker)
+            if (self && damageInfo.attacker)
             {
-                CharacterBody component = damageInfo.attacker.GetComponent<CharacterBody>();
-                if (component.baseNameToken == "ROB_ULTRON_BODY_NAME")
+                CharacterBody attackerBody = damageInfo.attacker.GetComponent<CharacterBody>();
+                if (attackerBody.baseNameToken == "ROB_ULTRON_BODY_NAME")
                 {
                     
-                        if ((bool)self.body.teamComponent && (bool)component.teamComponent && self.body.teamComponent.teamIndex == component.teamComponent.teamIndex)
+                        if (self.body.teamComponent && attackerBody.teamComponent && self.body.teamComponent.teamIndex == attackerBody.teamComponent.teamIndex)
                         {
                             self.Heal(damageInfo.damage, default(ProcChainMask), true);
                             damageInfo.damage = 0f;
@@ -359,13 +359,13 @@ namespace Ultron
             // jellyfish material.
             foreach (MeshRenderer rend in jellyDrone.GetComponentsInChildren<MeshRenderer>())
             {
-                if ((bool)rend)
+                if (rend)
                     rend.material = jellyMat;
             }
 
             foreach (SkinnedMeshRenderer rend in jellyDrone.GetComponentsInChildren<SkinnedMeshRenderer>())
             {
-                if ((bool)rend)
+                if (rend)
                     rend.material = jellyMat;
             }
             #endregion
@@ -377,13 +377,13 @@ namespace Ultron
             wispDrone = PrefabAPI.InstantiateClone(mainAssetBundle.LoadAsset<GameObject>("WispDrone"), "RobWispDrone", false);
             foreach (MeshRenderer rend in wispDrone.GetComponentsInChildren<MeshRenderer>())
             {
-                if ((bool)rend)
+                if (rend)
                     rend.material = greaterWisp;
             }
 
             foreach (ParticleSystemRenderer rend in wispDrone.GetComponentsInChildren<ParticleSystemRenderer>())
             {
-                if ((bool)rend)
+                if (rend)
                     rend.material = regularWisp;
             }
             #endregion
@@ -403,8 +403,8 @@ namespace Ultron
             droneHealProjectile.AddComponent<DestroyOnTimer>().duration = 2f;
 
             GameObject healEffectPrefab = mainAssetBundle.LoadAsset<GameObject>("HealEffect");
-            GameObject x = LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/TPHealNovaEffect");
-            Material healMat = x.transform.Find("AreaIndicator").GetComponent<ParticleSystemRenderer>().material;
+            GameObject healNovaEffect = LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/TPHealNovaEffect");
+            Material healMat = healNovaEffect.transform.Find("AreaIndicator").GetComponent<ParticleSystemRenderer>().material;
             // The material is set on the bundle asset before it is cloned below, so the clone
             // carries the healing nova's area indicator material.
             healEffectPrefab.GetComponentInChildren<ParticleSystemRenderer>().material = healMat;
@@ -454,10 +454,10 @@ namespace Ultron
             ultronBodyPrefab = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Drones/Drone2Body.prefab").WaitForCompletion(), "RobUltronBody", true);
 
 
-            SkillDef ultronPrimarySkillDef = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(FireBeam)), "Weapon", "ENCEPHALO-RAY", "UNLEASH A BURNING ENERGY BEAM THAT DEALS <style=cIsDamage>350% DAMAGE</style>, ENDING IN AN <style=cIsUtility>EXPLOSION</style> DEALING <style=cIsDamage>500% DAMAGE</style>.", mainAssetBundle.LoadAsset<Sprite>("texPrimaryIcon"), false);
-            SkillDef ultronPrimarySkillDef2 = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(FireOrb)), "Weapon", "REPULSOR BLAST", "FIRE NANO PULSE CANNONS THAT <style=cIsHealth>HARM HOSTILE COMBATANTS</style> AND <style=cIsHealing>HEAL FRIENDLY COMBATANTS</style> FOR <style=cIsDamage>320%</style>.", mainAssetBundle.LoadAsset<Sprite>("texAltPrimaryIcon"), false);
-            SkillDef ultronPrimarySkillDef3 = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(GalraRex.Beam2.EnterNanoBeam)), "Weapon", "NANO-BEAM", "CHARGE UP A SCORCHING PLASMA BEAM THAT DEALS <style=cIsDamage>270%-630% DAMAGE PER SECOND</style>.", mainAssetBundle.LoadAsset<Sprite>("texNanoBeamIcon"), false);
-            SkillDef ultronPrimarySkillDef4 = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(GalraRex.Beam2.EnterNanoBeam)), "Weapon", "PLASMA CUTTER", "CHARGE UP A SCORCHING PLASMA BEAM THAT DEALS <style=cIsDamage>270%-630% DAMAGE PER SECOND</style>.", mainAssetBundle.LoadAsset<Sprite>("texPlasmaBeamIcon"), false);
+            SkillDef beamSkillDef = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(FireBeam)), "Weapon", "ENCEPHALO-RAY", "UNLEASH A BURNING ENERGY BEAM THAT DEALS <style=cIsDamage>350% DAMAGE</style>, ENDING IN AN <style=cIsUtility>EXPLOSION</style> DEALING <style=cIsDamage>500% DAMAGE</style>.", mainAssetBundle.LoadAsset<Sprite>("texPrimaryIcon"), false);
+            SkillDef orbSkillDef = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(FireOrb)), "Weapon", "REPULSOR BLAST", "FIRE NANO PULSE CANNONS THAT <style=cIsHealth>HARM HOSTILE COMBATANTS</style> AND <style=cIsHealing>HEAL FRIENDLY COMBATANTS</style> FOR <style=cIsDamage>320%</style>.", mainAssetBundle.LoadAsset<Sprite>("texAltPrimaryIcon"), false);
+            SkillDef nanoBeamSkillDef = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(GalraRex.Beam2.EnterNanoBeam)), "Weapon", "NANO-BEAM", "CHARGE UP A SCORCHING PLASMA BEAM THAT DEALS <style=cIsDamage>270%-630% DAMAGE PER SECOND</style>.", mainAssetBundle.LoadAsset<Sprite>("texNanoBeamIcon"), false);
+            SkillDef plasmaCutterSkillDef = Skills.CreatePrimarySkillDef(new SerializableEntityStateType(typeof(GalraRex.Beam2.EnterNanoBeam)), "Weapon", "PLASMA CUTTER", "CHARGE UP A SCORCHING PLASMA BEAM THAT DEALS <style=cIsDamage>270%-630% DAMAGE PER SECOND</style>.", mainAssetBundle.LoadAsset<Sprite>("texPlasmaBeamIcon"), false);
 
 
             // A UI prefab, so it is not network-registered.
@@ -912,21 +912,21 @@ namespace Ultron
                 {
                     new SkillFamily.Variant
                     {
-                        skillDef = ultronPrimarySkillDef,
+                        skillDef = beamSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
 
                     new SkillFamily.Variant
                     {
-                        skillDef = ultronPrimarySkillDef2,
+                        skillDef = orbSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
                     
                     new SkillFamily.Variant
                     {
-                        skillDef = ultronPrimarySkillDef4,
+                        skillDef = plasmaCutterSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
@@ -941,7 +941,7 @@ namespace Ultron
 
             #region Secondary
 
-            SkillDefInfo secondarySkillDef = new SkillDefInfo()
+            SkillDefInfo droneSkillDefInfo = new SkillDefInfo()
             {
                 skillName = "UltronDrone",
                 skillNameToken = "IMPERATIVE: PATCH",
@@ -965,10 +965,10 @@ namespace Ultron
                 stockToConsume = 1
             };
 
-            SkillDef childSkillDef = Skills.CreateTrackingSkillDef(secondarySkillDef);
+            SkillDef droneSkillDef = Skills.CreateTrackingSkillDef(droneSkillDefInfo);
 
             // Three charges, with one returning every 5 seconds. Each use spends one.
-            SkillDefInfo secondary2 = new SkillDefInfo()
+            SkillDefInfo zapSkillDefInfo = new SkillDefInfo()
             {
                 skillName = "UltronZap",
                 skillNameToken = "IMPERATIVE: NEUTRALIZE",
@@ -992,7 +992,7 @@ namespace Ultron
                 stockToConsume = 1
             };
 
-            SkillDef childSkillDef2 = Skills.CreateSkillDef(secondary2);
+            SkillDef zapSkillDef = Skills.CreateSkillDef(zapSkillDefInfo);
 
             GenericSkill secondGenericSkill = ultronBodyPrefab.AddComponent<GenericSkill>();
             SkillFamily secondFamily = new SkillFamily
@@ -1003,14 +1003,14 @@ namespace Ultron
                 {
                     new SkillFamily.Variant
                     {
-                        skillDef = childSkillDef,
+                        skillDef = droneSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
 
                     new SkillFamily.Variant
                     {
-                        skillDef = childSkillDef2,
+                        skillDef = zapSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
@@ -1026,7 +1026,7 @@ namespace Ultron
             #region Utility
             // Runs on the Body state machine, so it can play out alongside whatever the Weapon
             // machine is doing.
-            SkillDefInfo utilitySkillDef = new SkillDefInfo()
+            SkillDefInfo dashSkillDefInfo = new SkillDefInfo()
             {
                 skillName = "UltronDash",
                 skillNameToken = "IMPERATIVE: FLEE",
@@ -1050,7 +1050,7 @@ namespace Ultron
                 stockToConsume = 1
             };
 
-            SkillDef utilitySkillDef2 = Skills.CreateSkillDef(utilitySkillDef);
+            SkillDef dashSkillDef = Skills.CreateSkillDef(dashSkillDefInfo);
 
             GenericSkill utilityGenericSkill = ultronBodyPrefab.AddComponent<GenericSkill>();
             SkillFamily utilityFamily = new SkillFamily
@@ -1061,7 +1061,7 @@ namespace Ultron
                 {
                     new SkillFamily.Variant
                     {
-                        skillDef = utilitySkillDef2,
+                        skillDef = dashSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
@@ -1078,7 +1078,7 @@ namespace Ultron
 
             // The cooldown starts at activation rather than when the state ends, and holding the
             // key keeps firing while charges remain.
-            SkillDefInfo specialSkillDef = new SkillDefInfo()
+            SkillDefInfo barrageSkillDefInfo = new SkillDefInfo()
             {
                 skillName = "UltronBarrage",
                 skillNameToken = "IMPERATIVE: EXTERMINATE",
@@ -1102,11 +1102,11 @@ namespace Ultron
                 stockToConsume = 1
             };
 
-            SkillDef specialSkillDef2 = Skills.CreateSkillDef(specialSkillDef);
+            SkillDef barrageSkillDef = Skills.CreateSkillDef(barrageSkillDefInfo);
 
             // Activation spends nothing, since stockToConsume is 0. requiredStock of 1 still means
             // at least one charge must be held.
-            SkillDefInfo specialAltSkillDef = new SkillDefInfo
+            SkillDefInfo bombaSkillDefInfo = new SkillDefInfo
             {
                 skillName = "UltronBomba",
                 skillNameToken = "INVINCIBLE PULSE CANNON",
@@ -1130,7 +1130,7 @@ namespace Ultron
                 stockToConsume = 0
             };
 
-            SkillDef specialAltSkillDef2 = Skills.CreateSkillDef(specialAltSkillDef);
+            SkillDef bombaSkillDef = Skills.CreateSkillDef(bombaSkillDefInfo);
 
             GenericSkill specialGenericSkill = ultronBodyPrefab.AddComponent<GenericSkill>();
             SkillFamily specialFamily = new SkillFamily
@@ -1141,14 +1141,14 @@ namespace Ultron
                 {
                     new SkillFamily.Variant
                     {
-                        skillDef = specialSkillDef2,
+                        skillDef = barrageSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     },
 
                     new SkillFamily.Variant
                     {
-                        skillDef = specialAltSkillDef2,
+                        skillDef = bombaSkillDef,
                         unlockableDef = null,
                         viewableNode = null
                     }
@@ -1202,7 +1202,7 @@ namespace Ultron
         private void CharacterBody_RecalculateStats(On.RoR2.CharacterBody.orig_RecalculateStats orig, CharacterBody self)
         {
             orig(self);
-            if ((bool)self)
+            if (self)
             {
                 if (self.HasBuff(ultronSpeedBuff))
                 {
@@ -1266,7 +1266,7 @@ namespace Ultron
 
             for (int i = 0; i < materials.Length; i++)
             {
-                if (!!materials[i])
+                if (materials[i])
                 {
                     newRendererInfos[i].defaultMaterial = materials[i];
                 }
@@ -1276,10 +1276,10 @@ namespace Ultron
         /// <summary>
         /// Does nothing when the object has no ProjectileController.
         /// </summary>
-        public static void SetGhostPrefab(GameObject p, GameObject ghost)
+        public static void SetGhostPrefab(GameObject projectilePrefab, GameObject ghost)
         {
-            ProjectileController pc = p.GetComponent<ProjectileController>();
-            if (!!pc) SetGhostPrefab(pc, ghost);
+            ProjectileController pc = projectilePrefab.GetComponent<ProjectileController>();
+            if (pc) SetGhostPrefab(pc, ghost);
         }
         /// <summary>
         /// A null controller is ignored. Otherwise the ghost replaces whatever the cloned
@@ -1287,7 +1287,7 @@ namespace Ultron
         /// </summary>
         public static void SetGhostPrefab(ProjectileController pc, GameObject ghost)
         {
-            if (!!pc)
+            if (pc)
             {
                 pc.ghostPrefab = ghost;
                 pc.ghostPrefabAddress = null;
