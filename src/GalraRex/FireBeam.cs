@@ -173,15 +173,15 @@ namespace Ultron.GalraRex
                     this.storedAimRay.direction = Vector3.Lerp(this.storedAimRay.direction, aimRay.direction, Time.fixedDeltaTime * 60f);
 
                     // Without a hit, the end point sits at maxDistance along the smoothed aim.
-                    Vector3 normal = this.storedAimRay.origin + this.storedAimRay.direction * maxDistance;
+                    Vector3 endPoint = this.storedAimRay.origin + this.storedAimRay.direction * maxDistance;
                     RaycastHit raycastHit;
-                    if (Physics.Raycast(this.storedAimRay, out raycastHit, maxDistance, (int)LayerIndex.CommonMasks.laser))
+                    if (Physics.Raycast(this.storedAimRay, out raycastHit, maxDistance, LayerIndex.CommonMasks.laser))
                     {
-                        normal = raycastHit.point;
+                        endPoint = raycastHit.point;
                     }
 
-                    Vector3 v = Vector3.Lerp(this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position, normal, Time.fixedDeltaTime * 60f);
-                    this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position = v;
+                    Vector3 laserEndPosition = Vector3.Lerp(this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position, endPoint, Time.fixedDeltaTime * 60f);
+                    this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position = laserEndPosition;
 
                     // Width narrows linearly from maxWidth to 0.1 over the beam. Halfway through
                     // it is about (1.75 + 0.1) / 2 = 0.925.
@@ -250,7 +250,7 @@ namespace Ultron.GalraRex
 
             Vector3 point = aimRay.origin + aimRay.direction * maxDistance;
             RaycastHit raycastHit;
-            if (Physics.Raycast(aimRay, out raycastHit, maxDistance, (int)LayerIndex.CommonMasks.laser))
+            if (Physics.Raycast(aimRay, out raycastHit, maxDistance, LayerIndex.CommonMasks.laser))
             {
                 point = raycastHit.point;
             }
@@ -258,8 +258,8 @@ namespace Ultron.GalraRex
             if (base.isAuthority)
             {
                 // Recoil scales inversely with attack speed: 5 at speed 1, 2.5 at speed 2.
-                float num = 5f / (base.attackSpeedStat);
-                base.AddRecoil(-0.4f * num, -0.8f * num, -0.3f * num, 0.3f * num);
+                float recoilMult = 5f / (base.attackSpeedStat);
+                base.AddRecoil(-0.4f * recoilMult, -0.8f * recoilMult, -0.3f * recoilMult, 0.3f * recoilMult);
 
                 new BlastAttack
                 {
@@ -302,8 +302,8 @@ namespace Ultron.GalraRex
             // fires once per listed hurt box belonging to its target's health component within
             // blastRadius of the impact. The search covers all teams, so allied targets count too,
             // and only the caster is excluded.
-            UltronDroneController[] drone = this.gameObject.GetComponents<UltronDroneController>();
-            if (drone == null || drone.Length == 0) return;
+            UltronDroneController[] drones = this.gameObject.GetComponents<UltronDroneController>();
+            if (drones == null || drones.Length == 0) return;
 
             var bullseyeSearch = new BullseyeSearch
             {
@@ -317,17 +317,17 @@ namespace Ultron.GalraRex
             };
             bullseyeSearch.RefreshCandidates();
             bullseyeSearch.FilterOutGameObject(base.gameObject);
-            List<HurtBox> list = bullseyeSearch.GetResults().ToList();
+            List<HurtBox> hurtBoxes = bullseyeSearch.GetResults().ToList();
 
-            foreach (HurtBox hurtBox in list)
+            foreach (HurtBox hurtBox in hurtBoxes)
             {
                 if (hurtBox && hurtBox.healthComponent)
                 {
-                    for (int i = 0; i < drone.Length; i++)
+                    for (int i = 0; i < drones.Length; i++)
                     {
-                        if(drone[i] && drone[i].target && hurtBox.healthComponent == drone[i].target)
+                        if(drones[i] && drones[i].target && hurtBox.healthComponent == drones[i].target)
                         {
-                            drone[i].Fire(false);
+                            drones[i].Fire(false);
 
                         }
 
@@ -335,8 +335,6 @@ namespace Ultron.GalraRex
 
                 }
             }
-
-            drone = null;
         }
 
         private void FireLazer()

@@ -55,13 +55,13 @@ namespace Ultron.GalraRex
 
             var effect = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Engi/OmniExplosionVFXEngiTurretDeath.prefab").WaitForCompletion();
 
-            ModelSkinController model = base.gameObject.GetComponentInChildren<ModelSkinController>();
-            if (model)
+            ModelSkinController skinController = base.gameObject.GetComponentInChildren<ModelSkinController>();
+            if (skinController)
             {
                 // The bounds check keeps a stale or out-of-range skin index from throwing.
-                if (model.skins != null && model.skins.Length > 0 && model.currentSkinIndex < model.skins.Length)
+                if (skinController.skins != null && skinController.skins.Length > 0 && skinController.currentSkinIndex < skinController.skins.Length)
                 {
-                    SkinDef skin = model.skins[model.currentSkinIndex];
+                    SkinDef skin = skinController.skins[skinController.currentSkinIndex];
                     if (skin)
                     {
                         if (skin.nameToken == "Jellyfish")

@@ -67,8 +67,8 @@ namespace Ultron.GalraRex
             if (base.isAuthority)
             {
                 // Same recoil scaling as the blast: 5 at attack speed 1, 2.5 at 2.
-                float num = 5f / (attackSpeedStat);
-                base.AddRecoil(-0.4f * num, -0.8f * num, -0.3f * num, 0.3f * num);
+                float recoilMult = 5f / (attackSpeedStat);
+                base.AddRecoil(-0.4f * recoilMult, -0.8f * recoilMult, -0.3f * recoilMult, 0.3f * recoilMult);
 
                 Ray aimRay = base.GetAimRay();
                 // Force is 0, and 250 is passed as the projectile's speed override.

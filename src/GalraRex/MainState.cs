@@ -68,9 +68,9 @@ namespace Ultron.GalraRex
 
                 // Vertical speed grows with extra jumps. One jump gives 1.2 × 10 = 12 and three
                 // give 16. Holding both inputs cancels out.
-                float m = 1f + 0.2f * base.characterBody.maxJumpCount;
-                if (base.inputBank.jump.down) direction.y += 10f * m;
-                if (base.inputBank.rawSprintInput.down) direction.y -= 10f * m;
+                float verticalSpeedMultiplier = 1f + 0.2f * base.characterBody.maxJumpCount;
+                if (base.inputBank.jump.down) direction.y += 10f * verticalSpeedMultiplier;
+                if (base.inputBank.rawSprintInput.down) direction.y -= 10f * verticalSpeedMultiplier;
 
                 // Added after base.FixedUpdate, so it adds to the move vector the base state
                 // computed rather than being overwritten by it.
@@ -79,20 +79,20 @@ namespace Ultron.GalraRex
 
             // Jets are stretched 5× on y while sprinting and reset to unit scale every tick
             // otherwise.
-            Vector3 a = Vector3.one;
-            if (base.characterBody.isSprinting) a.y = 5f;
-            if (jetL) jetL.transform.localScale = a;
-            if (jetR) jetR.transform.localScale = a;
-            if (jetCenter) jetCenter.transform.localScale = a;
+            Vector3 jetScale = Vector3.one;
+            if (base.characterBody.isSprinting) jetScale.y = 5f;
+            if (jetL) jetL.transform.localScale = jetScale;
+            if (jetR) jetR.transform.localScale = jetScale;
+            if (jetCenter) jetCenter.transform.localScale = jetScale;
         }
 
         protected virtual void UpdateAnimationParameters()
         {
             float deltaTime = base.GetDeltaTime();
-            Vector3 vector = base.inputBank ? base.inputBank.moveVector : Vector3.zero;
-            bool isMoving = vector != Vector3.zero && base.characterBody.moveSpeed > Mathf.Epsilon;
+            Vector3 moveVector = base.inputBank ? base.inputBank.moveVector : Vector3.zero;
+            bool isMoving = moveVector != Vector3.zero && base.characterBody.moveSpeed > Mathf.Epsilon;
             // Falls back to the body's forward when there is no aim direction component.
-            this.animatorWalkParamCalculator.Update(vector, base.rigidbodyDirection ? base.rigidbodyDirection.aimDirection : base.transform.forward, ref this.smoothingParameters, deltaTime);
+            this.animatorWalkParamCalculator.Update(moveVector, base.rigidbodyDirection ? base.rigidbodyDirection.aimDirection : base.transform.forward, ref this.smoothingParameters, deltaTime);
             this.modelAnimator.SetFloat(AnimationParameters.forwardSpeed, this.animatorWalkParamCalculator.animatorWalkSpeed.x, this.smoothingParameters.forwardSpeedSmoothDamp, Time.deltaTime);
             this.modelAnimator.SetFloat(AnimationParameters.rightSpeed, this.animatorWalkParamCalculator.animatorWalkSpeed.y, this.smoothingParameters.rightSpeedSmoothDamp, Time.deltaTime);
         }

@@ -101,15 +101,15 @@ namespace Ultron.GalraRex
                 // to the aim.
                 this.storedAimRay.direction = Vector3.Lerp(this.storedAimRay.direction, aimRay.direction, Time.fixedDeltaTime * 60f);
 
-                Vector3 normal = this.storedAimRay.origin + this.storedAimRay.direction * maxDistance;
+                Vector3 endPoint = this.storedAimRay.origin + this.storedAimRay.direction * maxDistance;
                 RaycastHit raycastHit;
-                if (Physics.Raycast(this.storedAimRay, out raycastHit, maxDistance, (int)LayerIndex.CommonMasks.laser))
+                if (Physics.Raycast(this.storedAimRay, out raycastHit, maxDistance, LayerIndex.CommonMasks.laser))
                 {
-                    normal = raycastHit.point;
+                    endPoint = raycastHit.point;
                 }
 
-                Vector3 v = Vector3.Lerp(this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position, normal, Time.fixedDeltaTime * 60f);
-                this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position = v;
+                Vector3 laserEndPosition = Vector3.Lerp(this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position, endPoint, Time.fixedDeltaTime * 60f);
+                this.beamEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd").transform.position = laserEndPosition;
 
                 // Constant width. Unlike FireBeam, it does not taper.
                 this.beamLine.widthMultiplier = this.beamWidth;

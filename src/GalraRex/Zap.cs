@@ -37,10 +37,10 @@ namespace Ultron.GalraRex
             Util.PlayAttackSpeedSound("sfx_ultron_ult_prep", base.gameObject, this.attackSpeedStat);
 
             // Spawn charge-up
-            Transform modelT = GetModelTransform();
-            if (modelT)
+            Transform modelTransform = GetModelTransform();
+            if (modelTransform)
             {
-                ChildLocator childLocator = modelT.GetComponent<ChildLocator>();
+                ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
                 if (childLocator)
                 {
                     Transform muzzle = childLocator.FindChild("Muzzle");
@@ -60,11 +60,11 @@ namespace Ultron.GalraRex
 
                         // Parented to the muzzle so the charge follows the model while charging.
                         chargeInstance.transform.parent = muzzle;
-                        ScaleParticleSystemDuration component = chargeInstance.GetComponent<ScaleParticleSystemDuration>();
-                        if (component)
+                        ScaleParticleSystemDuration scaleParticleSystemDuration = chargeInstance.GetComponent<ScaleParticleSystemDuration>();
+                        if (scaleParticleSystemDuration)
                         {
                             // The charge particles last exactly until the shot at 0.7 of duration.
-                            component.newDuration = duration * 0.7f;
+                            scaleParticleSystemDuration.newDuration = duration * 0.7f;
                         }
                     }
                 }
@@ -122,7 +122,7 @@ namespace Ultron.GalraRex
                 }
 
                 hasFired = true;
-                FireOrb();
+                Fire();
             }
 
             if (isAuthority && fixedAge >= duration)
@@ -132,7 +132,7 @@ namespace Ultron.GalraRex
             }
         }
 
-        private void FireOrb()
+        private void Fire()
         {
             characterBody.AddSpreadBloom(4f);
             EffectManager.SimpleMuzzleFlash(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/LunarGolem/MuzzleflashLunarGolemTwinShot.prefab").WaitForCompletion(), gameObject, "Muzzle", false);
@@ -145,11 +145,9 @@ namespace Ultron.GalraRex
 
                 Ray aimRay = GetAimRay();
 
-                Vector3 pos = aimRay.origin;
-
                 bool crit = RollCrit();
 
-                ProjectileManager.instance.FireProjectile(EntityStates.Captain.Weapon.FireTazer.projectilePrefab, pos, Util.QuaternionSafeLookRotation(aimRay.direction), gameObject, damageStat * damageCoefficient, 0f, crit, DamageColorIndex.Default, null, 80f);
+                ProjectileManager.instance.FireProjectile(EntityStates.Captain.Weapon.FireTazer.projectilePrefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), gameObject, damageStat * damageCoefficient, 0f, crit, DamageColorIndex.Default, null, 80f);
             }
         }
 

@@ -13,7 +13,7 @@ namespace Ultron.GalraRex.Beam2
     public class EnterNanoBeam : BaseSkillState
     {
         private GameObject chargeInstance;
-        private global::RoR2.EffectManagerHelper _emh_chargeInstance;
+        private EffectManagerHelper _emh_chargeInstance;
         private float duration;
 
         public override void OnEnter()
@@ -50,8 +50,8 @@ namespace Ultron.GalraRex.Beam2
         {
             base.FixedUpdate();
             // Only the authority advances the state machine.
-            if (base.isAuthority && (double)base.fixedAge >= (double)this.duration)
-                this.outer.SetNextState((EntityState)new NanoBeam2());
+            if (base.isAuthority && base.fixedAge >= this.duration)
+                this.outer.SetNextState(new NanoBeam2());
         }
 
         public override void OnExit()
@@ -63,7 +63,7 @@ namespace Ultron.GalraRex.Beam2
         protected void DestroyChargeEffect()
         {
             // Nothing was spawned if there was no prefab or no muzzle.
-            if (!(bool)(Object)this.chargeInstance)
+            if (!this.chargeInstance)
                 return;
             if (this._emh_chargeInstance != null && this._emh_chargeInstance.OwningPool != null)
             {
@@ -71,10 +71,10 @@ namespace Ultron.GalraRex.Beam2
             }
             else
             {
-                Destroy((Object)this.chargeInstance);
+                Destroy(this.chargeInstance);
             }
             // Clearing both references stops a second call from releasing the same instance again.
-            this.chargeInstance = (GameObject)null;
+            this.chargeInstance = null;
             this._emh_chargeInstance = null;
         }
 

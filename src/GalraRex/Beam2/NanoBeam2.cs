@@ -63,9 +63,9 @@ namespace Ultron.GalraRex.Beam2
         /// </summary>
         public virtual EntityState GetNextState()
         {
-            return (EntityState)new NanoBeam3
+            return new NanoBeam3
             {
-                initialAimVector = new Vector3?(this.currentAimVector),
+                initialAimVector = this.currentAimVector,
                 fireStopwatch = this.fireStopwatch
             };
         }
@@ -93,9 +93,9 @@ namespace Ultron.GalraRex.Beam2
         public override void Update()
         {
             base.Update();
-            // 0.017453292 converts degrees to radians, so a maxTurnSpeed of 8 turns the beam at
+            // Deg2Rad converts degrees to radians, so a maxTurnSpeed of 8 turns the beam at
             // most 8° per second toward the input aim.
-            this.currentAimVector = Vector3.RotateTowards(this.currentAimVector, this.inputBank.aimDirection, 0.017453292f * this.maxTurnSpeed * this.GetDeltaTime(), 0.0f);
+            this.currentAimVector = Vector3.RotateTowards(this.currentAimVector, this.inputBank.aimDirection, Mathf.Deg2Rad * this.maxTurnSpeed * this.GetDeltaTime(), 0.0f);
             Ray aimRay = this.GetAimRay();
             aimRay.direction = this.currentAimVector;
             this.UpdateLaser(aimRay);
@@ -111,11 +111,11 @@ namespace Ultron.GalraRex.Beam2
             // Shot interval is 1 / (fireFrequency × attackSpeed). With frequency 1 and attack
             // speed 1.5 it fires every 0.667 s. Subtracting the interval keeps the leftover time,
             // but only one shot fires per tick.
-            float num = 1f / (this.fireFrequency * this.characterBody.attackSpeed);
-            if ((double)this.fireStopwatch > (double)num)
+            float fireInterval = 1f / (this.fireFrequency * this.characterBody.attackSpeed);
+            if (this.fireStopwatch > fireInterval)
             {
                 this.FireLaser(aimRay);
-                this.fireStopwatch -= num;
+                this.fireStopwatch -= fireInterval;
             }
             // Timing runs on every instance, but only the authority fires (FireLaser checks) and
             // changes state.
@@ -125,9 +125,9 @@ namespace Ultron.GalraRex.Beam2
             {
                 // A non-positive maxDuration keeps the stage running for as long as the button is
                 // held.
-                if ((double)this.maxDuration <= 0.0)
+                if (this.maxDuration <= 0f)
                     return;
-                if ((double)this.fixedAge >= (double)this.maxDuration)
+                if (this.fixedAge >= this.maxDuration)
                 {
                     PlayAnimation("Body", "CancelBeam");
                     outer.SetNextState(GetNextState());
@@ -148,9 +148,9 @@ namespace Ultron.GalraRex.Beam2
             {
                 this.laserHelper.OwningPool.ReturnObject(this.laserHelper);
             }
-            else if ((bool)(Object)this.laserEffect)
+            else if (this.laserEffect)
             {
-                Destroy((Object)this.laserEffect.gameObject);
+                Destroy(this.laserEffect.gameObject);
             }
             base.OnExit();
         }
@@ -159,7 +159,7 @@ namespace Ultron.GalraRex.Beam2
         {
             ChildLocator modelChildLocator = this.GetModelChildLocator();
             this.laserMuzzle = modelChildLocator.FindChild("Muzzle");
-            if ((bool)(Object)this.laserMuzzle)
+            if (this.laserMuzzle)
             {
                 // Parented to the muzzle so the start of the beam tracks the model, while LaserEnd
                 // is moved every frame by UpdateLaser.
@@ -174,13 +174,13 @@ namespace Ultron.GalraRex.Beam2
         protected void UpdateLaser(Ray aimRay)
         {
             // The beam ends at laserDistance unless the raycast hits something first.
-            Vector3 vector3 = aimRay.GetPoint(this.laserDistance);
+            Vector3 endPoint = aimRay.GetPoint(this.laserDistance);
             RaycastHit hitInfo;
             if (Util.CharacterRaycast(base.gameObject, aimRay, out hitInfo, this.laserDistance, LayerIndex.CommonMasks.bullet, QueryTriggerInteraction.UseGlobal))
-                vector3 = hitInfo.point;
-            this.laserEndPoint = vector3;
+                endPoint = hitInfo.point;
+            this.laserEndPoint = endPoint;
             // Without a muzzle there is no LaserEnd, so only the end point is kept.
-            if (!(bool)(Object)this.laserEnd)
+            if (!this.laserEnd)
                 return;
             this.laserEnd.position = this.laserEndPoint;
         }
@@ -226,15 +226,14 @@ namespace Ultron.GalraRex.Beam2
             // Enemies and non-mechanical allies take the normal damage.
             if (!victimCharacterBody || !damageMacroData.attackerBody || victimCharacterBody.teamComponent.teamIndex != damageMacroData.attackerBody.teamComponent.teamIndex || (victimCharacterBody.bodyFlags & CharacterBody.BodyFlags.Mechanical) == CharacterBody.BodyFlags.None)
                 return;
-            bool flag = false;
-            DamageMacroPhase damageMacroPhase = damageMacroData.currentPhase;
-            switch (damageMacroPhase)
+            bool heal = false;
+            switch (damageMacroData.currentPhase)
             {
                 case DamageMacroPhase.POST_ATTACK:
                     {
-                        if ((bool)(Object)victimCharacterBody.healthComponent)
+                        if (victimCharacterBody.healthComponent)
                         {
-                            flag = true;
+                            heal = true;
                         }
                         break;
                     }
@@ -242,11 +241,11 @@ namespace Ultron.GalraRex.Beam2
                     {
                         damageMacroData.damageCalculation = 0.0f;
                         damageMacroData.damageInfo.rejected = true;
-                        flag = true;
+                        heal = true;
                         break;
                     }
             }
-            if (flag)
+            if (heal)
             {
                 // Heal is staticHealCoefficient × attacker damage. A coefficient of 1 and damage
                 // 12 heal 12 per phase.

@@ -14,7 +14,7 @@ namespace Ultron.GalraRex.Beam2
         {
             return new NanoBeam4
             {
-                initialAimVector = new Vector3?(this.currentAimVector)
+                initialAimVector = this.currentAimVector
             };
         }
     }
