@@ -28,16 +28,16 @@ namespace Ultron
             {
                 // The image is visible by default, including when there is no target. It is hidden
                 // only while the target has the slow buff.
-                bool from = true;
+                bool visible = true;
 
                 if (this.crosshair.hudElement.targetCharacterBody)
                 {
                     if (this.crosshair.hudElement.targetCharacterBody.HasBuff(Plugin.ultronSlowBuff))
-                        from = false;
+                        visible = false;
                 }
 
                 if (this.rawImage)
-                    this.rawImage.enabled = from;
+                    this.rawImage.enabled = visible;
             }
         }
 

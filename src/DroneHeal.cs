@@ -36,11 +36,11 @@ namespace Ultron
             {
                 ReadOnlyCollection<TeamComponent> teamMembers = TeamComponent.GetTeamMembers(projectileController.teamFilter.teamIndex);
                 // Compares squared distances to avoid a square root. A radius of 32 gives 1024.
-                float num2 = radius * radius;
+                float sqrRadius = radius * radius;
 
                 for (int i = 0; i < teamMembers.Count; i++)
                 {
-                    if ((teamMembers[i].transform.position - transform.position).sqrMagnitude <= num2)
+                    if ((teamMembers[i].transform.position - transform.position).sqrMagnitude <= sqrRadius)
                     {
                         HealthComponent healthComponent = teamMembers[i].GetComponent<HealthComponent>();
 

@@ -17,22 +17,22 @@ namespace Ultron
 
         void TryHeal()
         {
-             ProjectileController component = GetComponent<ProjectileController>();
-             ProjectileDamage component2 = GetComponent<ProjectileDamage>();
+             ProjectileController projectileController = GetComponent<ProjectileController>();
+             ProjectileDamage projectileDamage = GetComponent<ProjectileDamage>();
              ProjectileImpactExplosion explosion = GetComponent<ProjectileImpactExplosion>();
 
             // All three components and a live owner are required. Otherwise the impact heals no
             // one.
-            if (component && component2 && explosion)
+            if (projectileController && projectileDamage && explosion)
             {
-                if (component.owner)
+                if (projectileController.owner)
                 {
-                    var teamMembers = TeamComponent.GetTeamMembers(component.teamFilter.teamIndex);
-                    float num2 = explosion.blastRadius * explosion.blastRadius;
+                    var teamMembers = TeamComponent.GetTeamMembers(projectileController.teamFilter.teamIndex);
+                    float sqrRadius = explosion.blastRadius * explosion.blastRadius;
 
                     for (int i = 0; i < teamMembers.Count; i++)
                     {
-                        if ((teamMembers[i].transform.position - transform.position).sqrMagnitude <= num2)
+                        if ((teamMembers[i].transform.position - transform.position).sqrMagnitude <= sqrRadius)
                         {
                             HealthComponent healthComponent = teamMembers[i].GetComponent<HealthComponent>();
 
@@ -40,7 +40,7 @@ namespace Ultron
                             {
                                 // Scales with the projectile's damage, not the target's health.
                                 // For example, 40 damage at 0.5 heals 20.
-                                healthComponent.Heal(component2.damage * this.fraction, default(ProcChainMask), true);
+                                healthComponent.Heal(projectileDamage.damage * this.fraction, default(ProcChainMask), true);
                             }
                         }
                     }

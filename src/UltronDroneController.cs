@@ -61,8 +61,7 @@ namespace Ultron
                 droneModelInstance.transform.localScale = Vector3.one * 0.01f;
                 
                 // The model starts 4 units above the owner's core, at 0.01 scale.
-                Vector3 origin = ownerBody.corePosition + new Vector3(0f, 4f, 0f);
-                droneModelInstance.transform.position = origin;
+                droneModelInstance.transform.position = ownerBody.corePosition + new Vector3(0f, 4f, 0f);
             }
         }
 
@@ -148,10 +147,10 @@ namespace Ultron
             }
             else if (subState == SubState.Flying)
             {
-                Vector3 loc = target.body.corePosition + new Vector3(0f, 3f, 0f);
+                Vector3 hoverPosition = target.body.corePosition + new Vector3(0f, 3f, 0f);
                 // Lerping from the current position by a rising fraction makes the approach ease
                 // in and land exactly on arrival.
-                droneModelInstance.transform.position = Vector3.Lerp(droneModelInstance.transform.position, loc, stopwatch / flyDuration);
+                droneModelInstance.transform.position = Vector3.Lerp(droneModelInstance.transform.position, hoverPosition, stopwatch / flyDuration);
                
 
                 if (stopwatch >= flyDuration)
@@ -163,8 +162,7 @@ namespace Ultron
             else
             {
                 // While active, the drone sits 3 units above the target's core every tick.
-                Vector3 loc = target.body.corePosition + new Vector3(0f, 3f, 0f);
-                droneModelInstance.transform.position = loc;
+                droneModelInstance.transform.position = target.body.corePosition + new Vector3(0f, 3f, 0f);
 
                 // tickStopwatch starts at zero, so the first pulse fires on the first active tick
                 // and then every tickRate seconds.
@@ -262,20 +260,20 @@ namespace Ultron
 
                     // The final heal uses half the squared radius, i.e. about 11.3 units for a
                     // radius of 16, at triple heal and barrier.
-                    float rad = radius * radius;
-                    rad *= 0.5f;
+                    float sqrRadius = radius * radius;
+                    sqrRadius *= 0.5f;
 
                     for (int i = 0; i < teamMembers.Count; i++)
                     {
-                        if ((teamMembers[i].transform.position - droneModelInstance.transform.position).sqrMagnitude <= rad)
+                        if ((teamMembers[i].transform.position - droneModelInstance.transform.position).sqrMagnitude <= sqrRadius)
                         {
-                            HealthComponent h = teamMembers[i].GetComponent<HealthComponent>();
-                            if (h)
+                            HealthComponent healthComponent = teamMembers[i].GetComponent<HealthComponent>();
+                            if (healthComponent)
                             {
                                 // Heal is a fraction of max health; barrier is a fraction of full
                                 // barrier.
-                                h.HealFraction(healAmount * 3f, default);
-                                h.AddBarrier(h.fullBarrier * barrierAmount * 3f);
+                                healthComponent.HealFraction(healAmount * 3f, default);
+                                healthComponent.AddBarrier(healthComponent.fullBarrier * barrierAmount * 3f);
                             }
                         }
                     }
@@ -291,17 +289,17 @@ namespace Ultron
 
                 ReadOnlyCollection<TeamComponent> teamMembers = TeamComponent.GetTeamMembers(ownerBody.teamComponent.teamIndex);
 
-                float rad = radius * radius;
+                float sqrRadius = radius * radius;
 
                 for (int i = 0; i < teamMembers.Count; i++)
                 {
-                    if ((teamMembers[i].transform.position - droneModelInstance.transform.position).sqrMagnitude <= rad)
+                    if ((teamMembers[i].transform.position - droneModelInstance.transform.position).sqrMagnitude <= sqrRadius)
                     {
-                        HealthComponent h = teamMembers[i].GetComponent<HealthComponent>();
-                        if (h)
+                        HealthComponent healthComponent = teamMembers[i].GetComponent<HealthComponent>();
+                        if (healthComponent)
                         {
-                            h.HealFraction(healAmount, default);
-                            h.AddBarrier(h.fullBarrier * barrierAmount);
+                            healthComponent.HealFraction(healAmount, default);
+                            healthComponent.AddBarrier(healthComponent.fullBarrier * barrierAmount);
                         }
                     }
                 }

@@ -41,11 +41,11 @@ namespace Ultron
 			teamComponent = GetComponent<TeamComponent>();
 		}
 
-		private UltronTrackerVisual u;
+		private UltronTrackerVisual trackerVisual;
 
 		private void ValidateIndicator()
         {
-            if (u)
+            if (trackerVisual)
                 return;
                 
             if (!indicator.visualizerTransform)
@@ -54,7 +54,7 @@ namespace Ultron
 			if (!indicator.visualizerInstance)
 				return;
 
-			u = indicator.visualizerInstance.GetComponent<UltronTrackerVisual>();
+			trackerVisual = indicator.visualizerInstance.GetComponent<UltronTrackerVisual>();
 
         }
 		public HurtBox GetTrackingTarget()
@@ -116,11 +116,11 @@ namespace Ultron
 			// Sorted by distance, so the first result is the nearest hurt box in range, or null.
 			trackingTarget = search.GetResults().FirstOrDefault();
 
-			if (!u)
+			if (!trackerVisual)
 				ValidateIndicator();
 
-			if (u && trackingTarget) // Change reticle colors
-				u.isHealing = trackingTarget.healthComponent.body.teamComponent.teamIndex == teamComponent.teamIndex;
+			if (trackerVisual && trackingTarget) // Change reticle colors
+				trackerVisual.isHealing = trackingTarget.healthComponent.body.teamComponent.teamIndex == teamComponent.teamIndex;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Ultron
 		private static bool HasTarget([NotNull] GenericSkill skillSlot)
         {
 			// Missing instance data, tracker or target all yield false.
-			return (bool)((UnityEngine.Object)((InstanceData)skillSlot.skillInstanceData)?.tracker?.GetTrackingTarget());
+			return ((InstanceData)skillSlot.skillInstanceData)?.tracker?.GetTrackingTarget();
         }
 
 		public override bool CanExecute([NotNull] GenericSkill skillSlot)
